@@ -1,0 +1,57 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class AchievementFactory 
+{
+	private const string ID_KEY = "GooglePlayId";
+
+	static Dictionary<string,int> ce;
+
+	public AchievementFactory ()
+	{
+	
+	}
+
+	public Achievement MakeAchievement( Hashtable data )
+	{
+
+		Hashtable eventData = data["Event"] as Hashtable;
+		Achievement ach = null;
+
+		LevelPack pack = null;
+		if( eventData.ContainsKey("Pack") )
+		{
+			pack = PackManager.GetInstance().GetPack(eventData["Pack"].ToString());
+			// A pack name that does not resolve is only logged, and the achievement is still built
+			// with a null pack.
+			if( pack == null )
+			{
+				Debug.LogError( "Missing Pack " + eventData["Pack"].ToString() );
+			}
+		}
+		// A missing Level or Stars entry counts as 0.
+		int level = eventData.ContainsKey("Level")? (int)UVUtil.ToLong(eventData["Level"]): 0;
+		int stars = eventData.ContainsKey("Stars")? (int)UVUtil.ToLong(eventData["Stars"]): 0;
+
+		string id = data[ID_KEY].ToString();
+
+		// An unrecognised Type leaves ach null, so callers get null back.
+		switch( eventData["Type"].ToString() )
+		{
+			case "LevelComplete":
+				ach = new AchievementLevelComplete( id, pack, level, stars );
+				break;
+
+			case "PackComplete":
+				ach = new AchievementPackComplete( id, pack );
+				break;
+
+			case "PackStars":
+				ach = new AchievementPackStars( id, pack, stars );
+				break;
+		}
+
+		return ach;
+	}
+}

@@ -1,0 +1,67 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class AchievementSettings : MonoBehaviour
+{
+	private static readonly string ACHIEVEMENT_MANAGER_KEY = "AchievementsManager";
+
+	private Hashtable localSettings;
+
+	public Hashtable settings
+	{
+		get
+		{
+			if (localSettings == null)
+			{
+				return null;
+			}
+			else
+			{
+				return localSettings;
+			}
+		}
+	}
+
+	public bool debugLog
+	{
+		get
+		{
+			return ServerData.debugLog;
+		}
+	}
+
+
+	void Awake()
+	{
+		Hashtable hashTable = LocalSettings.GetSettings();
+		// A missing key yields null; this is only logged, and settings then returns null.
+		localSettings = (Hashtable)hashTable[ACHIEVEMENT_MANAGER_KEY];
+
+		if(localSettings == null)
+		{
+			Debug.LogError("No Achievements Data found");
+		}
+	}
+
+	/// <summary>
+	/// Builds new Achievement objects on every call, one per "Achievements" entry, in list order.
+	/// </summary>
+	public List<Achievement> GetAchievements()
+	{
+		AchievementFactory factory = new AchievementFactory();
+		List<Achievement> achievements = new List<Achievement>();
+
+		ArrayList achievementList = settings["Achievements"] as ArrayList;
+
+
+		foreach(Hashtable achievementData in achievementList)
+		{
+			achievements.Add(factory.MakeAchievement(achievementData));
+		}
+
+		return achievements;
+	}
+
+  
+}
