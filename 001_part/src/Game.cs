@@ -201,7 +201,7 @@ public class Game : MonoBehaviour {
 		solver.Solve(board);
 		minMovesForLevel = (solver as AStarSolver).solution.Count;
 		restarts = 0;
-		if (pack.order == 0 && level < 3)
+		if (pack != null && pack.order == 0 && level < 3)
 		{
 			Tutorializer.GetInstance().Show(this);
 		}
@@ -210,7 +210,7 @@ public class Game : MonoBehaviour {
 		{
 			onNewBoard(level);
 		}
-		User.me.SetLevel(pack, level);
+		if (pack != null) User.me.SetLevel(pack, level);
 		MetricsManager.GetInstance().NotifyLevelStart(pack, level);
 	}
 	
@@ -231,8 +231,8 @@ public class Game : MonoBehaviour {
 		}
 
 		
-		pack.SetStarsForLevel(level, stars);
-		pack.UnlockLevel(level+1);
+		if (pack != null) pack.SetStarsForLevel(level, stars);
+		if (pack != null) pack.UnlockLevel(level+1);
 		StartCoroutine(BoardSolvedPart2(0.8f, true));
 
 

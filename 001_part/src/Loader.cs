@@ -85,6 +85,7 @@ public class Loader : MonoBehaviour
 		
 		MetricsManager.GetInstance().NotifySessionStart();
 		
+		StartCoroutine(new FirstInstall().SetInitialState());
 		complete = true;
 		
 		this.enabled = false;

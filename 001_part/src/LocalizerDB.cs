@@ -51,6 +51,10 @@ public class LocalizerDB
 	}
 
 	public void SaveHashtable(SystemLanguage language, Hashtable ht) {
+		string file = Application.dataPath + "/Resources/" + GetPathForLanguage(language);
+		file += File.Exists(file + ".json") ? ".json" : ".txt";
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllText(file, MiniJSON.jsonEncode(ht));
 	}
 
 	TextAsset GetLanguageFile (SystemLanguage language) {

@@ -427,8 +427,8 @@ public interface IAdSystem
     void Init(System.Collections.Hashtable settings);
     void Show(AdType adType, Dictionary<string, object> parameters, Action<string> onComplete);
     void Hide(AdType adType);
-    bool HasAdInCache(AdType adType, Dictionary<string, object> parameters);
-    void CacheAd(AdType adType, Dictionary<string, object> parameters);
+    bool HasAdInCache(AdType adType, Dictionary<string, object> parameters = null);
+    void CacheAd(AdType adType, Dictionary<string, object> parameters = null);
 }
 public interface ITranslator
 {

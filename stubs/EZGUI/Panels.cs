@@ -1,4 +1,4 @@
-// Stand-in for EZGUI's panels: a bistate panel is shown and hidden by activating its object, and remembers the order panels were brought in.
+// Stand-in for EZGUI's panels: a bistate panel starts dismissed, BringIn shows it (activating its object) and Dismiss hides it; the order panels were brought in is kept.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -14,9 +14,8 @@ public class UIBistateInteractivePanel : MonoBehaviour
 	public static IList<UIBistateInteractivePanel> ShowingInOrder => shown.Where(p => p && p.IsShowing).OrderBy(p => p.shownOrder).ToList();
 	public static UIBistateInteractivePanel LastShown => ShowingInOrder.LastOrDefault();
 
-	public bool IsShowing => gameObject.activeInHierarchy;
-
-	void Awake() { if (shownOrder == 0) Track(); }
+	bool showing;
+	public bool IsShowing => showing && gameObject.activeInHierarchy;
 
 	void Track()
 	{
@@ -27,9 +26,10 @@ public class UIBistateInteractivePanel : MonoBehaviour
 
 	public void BringIn()
 	{
+		showing = true;
 		gameObject.SetActive(true);
 		Track();
 	}
 
-	public void Dismiss() { gameObject.SetActive(false); }
+	public void Dismiss() { showing = false; }
 }

@@ -1,0 +1,18 @@
+// Prefs: the game's saved settings, over PlayerPrefs.
+using UnityEngine;
+
+public static class Prefs
+{
+	public static int GetInt(string key) { return PlayerPrefs.GetInt(key); }
+	public static int GetInt(string key, int defaultValue) { return PlayerPrefs.GetInt(key, defaultValue); }
+	public static void SetInt(string key, int value) { PlayerPrefs.SetInt(key, value); }
+	public static string GetString(string key) { return PlayerPrefs.GetString(key); }
+	public static string GetString(string key, string defaultValue) { return PlayerPrefs.GetString(key, defaultValue); }
+	public static void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
+	public static bool GetBool(string key) { return PlayerPrefs.GetInt(key, 0) == 1; }
+	public static void SetBool(string key, bool value) { PlayerPrefs.SetInt(key, value ? 1 : 0); }
+	public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
+	public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
+	public static void DeleteAll() { PlayerPrefs.DeleteAll(); }
+	public static void Save() { PlayerPrefs.Save(); }
+}

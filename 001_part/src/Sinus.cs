@@ -1,0 +1,4 @@
+// Sinus: a sine wave holder (BoardRenderer keeps an unused one).
+public class Sinus
+{
+}
