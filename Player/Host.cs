@@ -16,7 +16,7 @@ namespace Player
 		public static int SettleFrames = 20;
 		public static bool Quit { get; private set; }
 
-		public static string DefaultDataPath => Environment.GetEnvironmentVariable("PLAYER_DATA") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) is var home && home != "" ? home : Directory.GetCurrentDirectory(), ".move-player");
+		public static string DefaultDataPath => Environment.GetEnvironmentVariable("PLAYER_DATA") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) is var home && home != "" ? home : Directory.GetCurrentDirectory(), ".player-data");
 
 		public static string Boot(string[] args, string dataPath = null)
 		{

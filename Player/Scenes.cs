@@ -98,7 +98,7 @@ namespace Player
 		public static void Menu()
 		{
 			var main = Panel("Screen_Main");
-			Text(main, "Text_Title", "Move");
+			Text(main, "Text_Title");
 			Buttons(main, "Button_PlayNow", "Button_Settings", "Button_Store", "Button_MoreGames", "Button_Invite");
 
 			var packs = Panel("Screen_LevelPacks");
