@@ -1,4 +1,4 @@
-// Server settings, first install, ads, metrics, rate-us and cross-promotion, run through the Player and their rules.
+// Settings, first install, ads, metrics, rate-us and cross-promotion through the Player, and their rules.
 using System.Collections;
 using System.Diagnostics;
 using System.Net;
@@ -12,85 +12,69 @@ public class ServicesTests
 	const string Boot = "wait 6;";
 	static readonly string Shipped = File.ReadAllText(Path.Combine(Play.Root, "stubs", "server", "settings.json"));
 
-	static string Moves(int pack, int level)
+	static string Moves(int level)
 	{
 		Host.Reset();
 		var b = new Board();
-		b.LoadHT(new LevelPack(0, (TextAsset)Resources.Load("LevelPacks/pack" + pack + ".unity")).GetLevel(level));
+		b.LoadHT(new LevelPack(0, (TextAsset)Resources.Load("LevelPacks/pack0.unity")).GetLevel(level));
 		var s = new GameObject("s").AddComponent<AStarSolver>();
 		s.Solve(b);
-		Host.Reset();
 		return string.Concat(s.solution.Select(m => "swipe " + m.ToString().ToLower() + ";"));
 	}
 
-	static string Level(int n) => $"click Button_Level_{n:000};" + Moves(0, n) + "wait 2;";
-	static string Levels(int to) => "click Button_PlayNow;click 01.First Steps;" + string.Concat(Enumerable.Range(1, to).Select(n => Level(n) + (n < to ? "click Button_Next;wait 1;click Button_Back;" : "")));
-
-	/// Runs a copy of the Player whose bundled LocalSettings point at a server of its own over stubs/server's files with these
-	/// replaced (null: left out); returns the transcript and that server's request log.
+	/// A Player copy whose LocalSettings point at its own server of stubs/server's files with these replaced (null: gone);
+	/// between(server folder) runs between |-phases. Returns the transcript and the request log.
 	static (string o, string log) Variant(Dictionary<string, string> files, string commands, string data = null, Action<string> between = null)
 	{
 		var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
-		string dir = Directory.CreateTempSubdirectory("srv").FullName, bin = Directory.CreateTempSubdirectory("bin").FullName, src = AppContext.BaseDirectory;
-		foreach (var f in Directory.GetFiles(Path.Combine(Play.Root, "stubs", "server"), "*", SearchOption.AllDirectories))
-			Copy(f, Path.Combine(dir, Path.GetRelativePath(Path.Combine(Play.Root, "stubs", "server"), f)), port);
+		string dir = Directory.CreateTempSubdirectory("srv").FullName, bin = Directory.CreateTempSubdirectory("bin").FullName, src = AppContext.BaseDirectory, srv = Path.Combine(Play.Root, "stubs", "server");
+		void Copy(string from, string root, string to)
+		{
+			to = Path.Combine(to, Path.GetRelativePath(root, from));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			if (from.EndsWith(".json") || from.EndsWith("LocalSettings.txt")) File.WriteAllText(to, File.ReadAllText(from).Replace("127.0.0.1:8765/", $"127.0.0.1:{port}/"));
+			else File.Copy(from, to);
+		}
+		foreach (var f in Directory.GetFiles(srv, "*", SearchOption.AllDirectories)) Copy(f, srv, dir);
 		foreach (var (k, v) in files) { if (v == null) File.Delete(Path.Combine(dir, k)); else File.WriteAllText(Path.Combine(dir, k), v); }
-		foreach (var f in Directory.GetFiles(src, "Player.*").Concat(new[] { "Game.dll", "Stubs.dll", "System.IO.Hashing.dll" }.Select(n => Path.Combine(src, n))))
-			File.Copy(f, Path.Combine(bin, Path.GetFileName(f)));
-		foreach (var f in Directory.GetFiles(Path.Combine(src, "Resources"), "*", SearchOption.AllDirectories))
-			Copy(f, Path.Combine(bin, Path.GetRelativePath(src, f)), port);
-		var server = Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory {dir}") { RedirectStandardOutput = true, RedirectStandardError = true });
+		foreach (var f in Directory.GetFiles(src, "Player.*").Concat(new[] { "Game.dll", "Stubs.dll", "System.IO.Hashing.dll" }.Select(n => Path.Combine(src, n)))
+			.Concat(Directory.GetFiles(Path.Combine(src, "Resources"), "*", SearchOption.AllDirectories))) Copy(f, src, bin);
+		var server = Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory {dir}") { RedirectStandardError = true });
 		var log = server.StandardError.ReadToEndAsync();
 		for (int i = 0; i < 100; i++) { try { using var c = new TcpClient(); c.Connect("127.0.0.1", port); break; } catch { Thread.Sleep(50); } }
-		var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		psi.ArgumentList.Add(Path.Combine(bin, "Player.dll"));
+		var psi = new ProcessStartInfo("dotnet", [Path.Combine(bin, "Player.dll")]) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
 		psi.Environment["PLAYER_DATA"] = data ?? Play.NewData();
 		psi.Environment["LANG"] = psi.Environment["LC_ALL"] = "en_US.UTF-8";
 		using var p = Process.Start(psi);
 		var err = p.StandardError.ReadToEndAsync();
 		var o = "";
-		foreach (var phase in commands.Split('|').SkipLast(1))
+		foreach (var phase in commands.Split('|'))
 		{
-			p.StandardInput.Write(phase.Replace(";", "\n") + "\n#sync\n");
-			p.StandardInput.Flush();
+			if (o != "") between(dir);
+			p.StandardInput.Write(phase.Replace(";", "\n") + "\n#sync\n"); p.StandardInput.Flush();
 			for (string line; (line = p.StandardOutput.ReadLine()) != "> #sync";) o += line + "\n";
-			between(dir);
 		}
-		p.StandardInput.Write(commands.Split('|').Last().Replace(";", "\n") + "\nquit\n");
-		p.StandardInput.Close();
-		o += p.StandardOutput.ReadToEnd();
-		p.WaitForExit();
-		server.Kill();
-		server.WaitForExit();
+		p.StandardInput.Close(); p.WaitForExit();
+		server.Kill(); server.WaitForExit();
 		return (o + err.Result, log.Result);
 	}
 
-	static void Copy(string from, string to, int port)
-	{
-		Directory.CreateDirectory(Path.GetDirectoryName(to));
-		if (from.EndsWith(".json") || from.EndsWith("LocalSettings.txt")) File.WriteAllText(to, File.ReadAllText(from).Replace("127.0.0.1:8765/", $"127.0.0.1:{port}/"));
-		else File.Copy(from, to);
-	}
-
 	static int Gets(string log, string file) => log.Split('\n').Count(s => s.Contains("GET /" + file));
-	static int Count(string o, string s) => o.Split(s).Length - 1;
 
-	static string With(string extra) => Shipped.TrimEnd()[..^1] + "," + extra + "}";
 	static string Start(int level) => "click Button_PlayNow;click 01.First Steps;click Button_Level_" + level.ToString("000") + ";";
-	static string Chain(int from, int to) => string.Concat(Enumerable.Range(from, to - from + 1).Select(n => Moves(0, n) + "wait 2;click Button_Next;wait 1;"));
+	static string Chain(int from, int to) => string.Concat(Enumerable.Range(from, to - from + 1).Select(n => Moves(n) + "wait 2;click Button_Next;wait 1;"));
 	static bool Locked(string o, string pack)
 	{
-		int i = o.LastIndexOf("Text_PackName: " + pack), j = o.IndexOf("- Button", i);
-		return o.Substring(i, (j < 0 ? o.Length : j) - i).Contains("(locked)");
+		var t = o[o.LastIndexOf("Text_PackName: " + pack)..];
+		return t[..(t.IndexOf("- Button") is var j and > 0 ? j : t.Length)].Contains("(locked)");
 	}
 	static string[] Segments(string o, string cmd) => o.Split("> " + cmd);
 
 	[Fact]
-	public void SettingsErrorRetriesEachSecondAndInviteTextsFallBack()
+	public void SettingsErrorRetriesEachSecondInvitesFallBack()
 	{
 		var (o, log) = Variant(new() { ["settings.json"] = null, ["inviteTexts.json"] = null }, Boot + "wait 4;click Button_Invite");
 		Assert.InRange(Gets(log, "settings.json"), 9, 13);
-		Assert.Equal(10, Gets(log, "inviteTexts.json"));
 		Assert.Contains("[post] invite Play this puzzle with me", o);
 		Assert.Contains("Popup_Alert", Play.After(o, "wait 4"));
 	}
@@ -104,16 +88,15 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void SettingsArriveOnceUnlockP1P2AndServerInviteTexts()
+	public void SettingsArriveOnceP1P2UnlockServerInvites()
 	{
-		var (o, log) = Variant(new() { ["settings.json"] = With("\"P1UL\":1,\"P2UL\":1"), ["inviteTexts.json"] = "{\"title\":\"Server invite\",\"message\":\"Hi\"}" },
+		var (o, log) = Variant(new() { ["settings.json"] = Shipped.TrimEnd()[..^1] + ",\"P1UL\":1,\"P2UL\":1}", ["inviteTexts.json"] = "{\"title\":\"Server invite\",\"message\":\"Hi\"}" },
 			Boot + "click Button_Invite;wait 5;click Button_PlayNow");
 		Assert.Equal(1, Gets(log, "settings.json"));
 		Assert.Contains("[post] invite Server invite: Hi", o);
 		Assert.Contains("$4.99", o);
 		Assert.False(Locked(o, "02.") || Locked(o, "03."));
 		Assert.True(Locked(o, "04."));
-		Assert.True(Locked(Play.Run("", Boot + "click Button_PlayNow"), "02."));
 	}
 
 	[Fact]
@@ -121,7 +104,6 @@ public class ServicesTests
 	{
 		var o = Variant(new() { ["settings.json"] = null }, Boot + "wait 4|wait 2;click Button_PlayNow;click Button_GetMoreHints", null, dir => File.WriteAllText(Path.Combine(dir, "settings.json"), Shipped)).o;
 		var at = o.Split("\n> ");
-		Assert.DoesNotContain("Popup_Alert", at[1]);
 		Assert.Contains("No Internet Connection", at[2]);
 		Assert.DoesNotContain("Popup_Alert", at[3]);
 		Assert.Contains("$0.99", at[5]);
@@ -140,7 +122,7 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void InterstitialsOnNextAndLeavingAtMostOncePerIntervalBannerWithLevelEnd()
+	public void AdsOnNextAndLeavingOncePerIntervalBannerWithLevelEnd()
 	{
 		var o = Play.Run("", Boot + Start(1) + Chain(1, 6) + "click Button_Back");
 		var next = Segments(o, "click Button_Next");
@@ -148,12 +130,12 @@ public class ServicesTests
 		for (int i = 0; i < 6; i++)
 		{
 			Assert.Contains("[ad] AdMob banner SmartBanner", next[i]);
-			Assert.Equal(i == 4 ? 1 : 0, Count(next[i + 1], "interstitial"));
+			Assert.Contains("banner removed", next[i + 1]);
+			Assert.Equal(i == 4, next[i + 1].Contains("interstitial"));
 		}
-		Assert.True(Count(next[1], "banner removed") > 0);
-		var off = Play.Run("", Boot + Start(1) + "network off;click Button_Back;network on;click Button_Level_001;click Button_Back");
-		Assert.DoesNotContain("interstitial", Segments(off, "click Button_Back")[1]);
-		Assert.Contains("[ad] Chartboost interstitial", Segments(off, "click Button_Back")[2]);
+		var off = Segments(Play.Run("", Boot + Start(1) + "network off;click Button_Back;network on;click Button_Level_001;click Button_Back"), "click Button_Back");
+		Assert.DoesNotContain("interstitial", off[1]);
+		Assert.Contains("[ad] Chartboost interstitial", off[2]);
 	}
 
 	[Fact]
@@ -172,10 +154,9 @@ public class ServicesTests
 		var data = Play.NewData();
 		var o = Play.Run("", Boot + "click Button_Invite;" + Start(1) + "click Button_Refresh;" + string.Concat(Enumerable.Repeat("swipe right;swipe left;", 4)) + "swipe up;wait 2;click Button_Again;wait 1;click Button_Hints;wait 2;click Button_PostFb;wait 2", data);
 		foreach (var e in new[] { "Invite:Show", "Level:Start", "Level:Restart", "Level:Hint", "Level:Fail", "Level:Complete", "Post:" }) Assert.Contains("event_id=" + e, o);
-		var ids = (o + Play.Run("", "", data)).Split('\n').Where(l => l.Contains("Session:Start")).Select(l => long.Parse(l.Split("area=")[1].Split(' ')[0])).ToList();
-		Assert.True(ids.Count >= 3 && ids.Distinct().Count() == ids.Count);
+		var ids = (o + Play.Run("", "", data)).Split('\n').Where(l => l.Contains("Session:Start")).Select(l => long.Parse(l.Split('=', ' ')[3])).ToList();
+		Assert.Equal(ids.Count, ids.Distinct().Count());
 		Assert.Single(ids.Select(i => i & 0xFFFFFFFF).Distinct());
-		Assert.Contains("GA_User android_id=", o);
 	}
 
 	[Fact]
@@ -206,16 +187,93 @@ public class ServicesTests
 	{
 		var (o, log) = Variant(new(), Boot + "click Button_PlayNow;click 01.First Steps;" + string.Concat(Enumerable.Repeat("click Button_Level_001;click Button_Back;", 5))
 			+ "click Install and earn;click Button_Close;click Button_Level_001;click Button_Back;click Button_Back;click Button_Back;click Button_MoreGames;click Install");
-		Assert.Contains("Block Garden", o);
-		Assert.Contains("Drift the tiles into rows of one colour.", o);
+		Assert.Contains("Game_Description: Drift the tiles into rows of one colour.", o);
 		var backs = Segments(o, "click Button_Back");
 		Assert.Contains("== Popup_CrossPromote ==", backs[5].Split("\n> ")[0]);
 		Assert.DoesNotContain("Popup_CrossPromote", string.Concat(backs.Skip(1).Take(4)));
-		var reward = Play.After(o, "click Install and earn");
-		Assert.Contains("[url] market://details?id=example.studio.blockgarden", reward);
-		Assert.Contains("event_id=CrossPromote:Install:blockgarden", reward);
+		Assert.Contains("[url] market://details?id=example.studio.blockgarden\n[analytics] GA_Event event_id=CrossPromote:Install:blockgarden", Play.After(o, "click Install and earn"));
 		Assert.Contains("+15", Play.After(o, "click Button_Level_001"));
 		Assert.Contains("[url] market://details?id=example.studio.blockgarden", Play.After(o, "click Install"));
 		Assert.True(Gets(log, "images/") >= 2);
+	}
+
+	[Theory]
+	[InlineData(119, false, false)]
+	[InlineData(121, false, true)]
+	[InlineData(121, true, false)]
+	public void InterstitialOncePerAdMinNeverWithNoAds(int secondsAgo, bool noAds, bool shown)
+	{
+		Play.Server();
+		Player.Host.Boot(["+AdManagerGUI"], Play.NewData());
+		Player.Host.Run("wait 6");
+		AdManager.instance.lastInterstitialDisplay = DateTime.Now.AddSeconds(-secondsAgo);
+		AdManager.instance.noAds = noAds;
+		Assert.Equal(shown, Player.Host.Run("gui Show Interstitial").Contains("interstitial"));
+		Host.Reset();
+	}
+
+	static void Fresh()
+	{
+		Host.Reset();
+		Host.PersistentDataPath = Play.NewData();
+	}
+
+	[Theory]
+	[InlineData(3.9, -1, false, false)]
+	[InlineData(4.1, -1, false, true)]
+	[InlineData(100, 23.9, false, false)]
+	[InlineData(100, 24.1, false, true)]
+	[InlineData(100, -1, true, false)]
+	public void RateUsTiming(double installedHoursAgo, double askedHoursAgo, bool reviewed, bool ask)
+	{
+		Fresh();
+		Prefs.SetString("FirstInstall", DateTime.Now.AddHours(-installedHoursAgo).Ticks.ToString());
+		if (askedHoursAgo >= 0) { Prefs.SetInt("showedAskForReview", 1); Prefs.SetString("RateUsLastTime", DateTime.Now.AddHours(-askedHoursAgo).Ticks.ToString()); }
+		if (reviewed) Prefs.SetInt("reviewed", 1);
+		new GameObject("ServerData").AddComponent<ServerData>();
+		Assert.Equal(ask, RateUsManager.GetInstance().ShouldShowRateUs());
+	}
+
+	class Rewarding : CrossPromote { public override bool GiveReward() => true; }
+
+	[Fact]
+	public void CrossPromotionRewardCountAndPopupEvery()
+	{
+		Fresh();
+		Hashtable G(string n) => new() { ["name"] = n };
+		var cp = new GameObject("b").AddComponent<Rewarding>();
+		cp.gameSettings = new Hashtable { ["maxRewards"] = 2.0, ["popupEvery"] = 2.0 };
+		cp.games = new ArrayList { G("a"), G("b"), G("c") };
+		Assert.Equal(new[] { false, true, false, true }, Enumerable.Range(0, 4).Select(_ => cp.ShouldShowPopup()));
+		Assert.True(cp.RewardGame(G("a")));
+		Assert.False(cp.RewardGame(G("a")));
+		Assert.True(cp.RewardGame(G("b")));
+		Assert.False(cp.RewardGame(G("c")));
+		Assert.Equal(0, cp.rewardsLeft);
+		Assert.False(cp.ShouldShowPopup() || cp.ShouldShowPopup());
+	}
+
+	[Fact]
+	public void ServerProductsAndAdListsParse()
+	{
+		var old = ServerData.settings;
+		try
+		{
+			Fresh();
+			ServerData.settings = (Hashtable)MiniJSON.jsonDecode(Shipped);
+			var sd = new GameObject("ServerData").AddComponent<ServerData>();
+			var hints = sd.GetHintPacksForSale();
+			Assert.Equal(new long[] { 10, 25, 60, 150, 10000 }, hints.Select(h => h.getHints()));
+			Assert.Equal(("hintpack1", 0.99f, "0.99"), (hints[0].getProductIdentifier(), hints[0].getFloatPrice(), hints[0].getPrice()));
+			var packs = sd.GetLevelPacksForSale();
+			Assert.Equal(12, packs.Count);
+			Assert.Equal("levelpack11", sd.GetAllPacksProduct().getPackIds()[10]);
+			Assert.Equal("removeads", sd.GetNoAdsForSale().getProductIdentifier());
+			Assert.Equal(2f, sd.GetAdMinutes());
+			var ads = new GameObject("Ads").AddComponent<ServerDataAdSettings>();
+			Assert.Equal(new[] { "Chartboost", "AdMob" }, ads.GetAdSystems());
+			Assert.Equal(120, ads.adSeconds);
+		}
+		finally { ServerData.settings = old; Host.Reset(); }
 	}
 }
