@@ -22,8 +22,8 @@ public class ServicesTests
 		return string.Concat(s.solution.Select(m => "swipe " + m.ToString().ToLower() + ";"));
 	}
 
-	/// A Player copy whose LocalSettings point at its own server of stubs/server's files with these replaced (null: gone);
-	/// between(server folder) runs between |-phases. Returns the transcript and the request log.
+	/// A Player copy whose LocalSettings point at its own server of stubs/server's files, these replaced (null: gone);
+	/// between(folder) runs between |-phases. Gives the transcript and request log.
 	static (string o, string log) Variant(Dictionary<string, string> files, string commands, string data = null, Action<string> between = null)
 	{
 		var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
