@@ -25,6 +25,7 @@ namespace Player
 				H.Reset();
 				Quit = false;
 				H.PersistentDataPath = dataPath ?? DefaultDataPath;
+				H.ResourcesRoot = Environment.GetEnvironmentVariable("PLAYER_RESOURCES") ?? H.ResourcesRoot;
 				Directory.CreateDirectory(H.PersistentDataPath);
 				if (int.TryParse(Environment.GetEnvironmentVariable("PLAYER_LOG"), out var log)) H.LogLevel = log; else H.LogLevel = 2;
 				H.RegisterScene(Scenes.MenuScene, Scenes.Menu);
@@ -42,6 +43,7 @@ namespace Player
 
 		static void Apply(string arg)
 		{
+			if (arg.EndsWith("()")) { Call(arg.Substring(0, arg.Length - 2)); return; }
 			bool add = arg.StartsWith("+");
 			string spec = add ? arg.Substring(1) : arg;
 			int eq = spec.IndexOf('='), dot = eq < 0 ? -1 : spec.LastIndexOf('.', eq);
@@ -52,6 +54,14 @@ namespace Player
 			string fieldName = spec.Substring(dot + 1, eq - dot - 1), value = spec.Substring(eq + 1);
 			var f = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? throw new ArgumentException("no field " + fieldName + " on " + typeName);
 			f.SetValue(comp, Parse(f.FieldType, value));
+		}
+
+		static void Call(string spec)
+		{
+			int dot = spec.LastIndexOf('.');
+			var type = typeof(Loader).Assembly.GetType(spec.Substring(0, dot)) ?? throw new ArgumentException("no type in " + spec);
+			var m = type.GetMethod(spec.Substring(dot + 1), Type.EmptyTypes) ?? throw new ArgumentException("no method " + spec);
+			m.Invoke(m.IsStatic ? null : type.GetMethod("GetInstance", Type.EmptyTypes).Invoke(null, null), null);
 		}
 
 		static Type FindType(string name) => new[] { typeof(Loader).Assembly, typeof(GameObject).Assembly }.SelectMany(a => a.GetTypes()).FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(Component).IsAssignableFrom(t));
@@ -123,7 +133,7 @@ namespace Player
 			foreach (var panel in ShowingPanels().AsEnumerable().Reverse().Select(p => p.gameObject))
 			{
 				var all = panel.GetComponentsInChildren<Component>().Where(c => c is UIButton || c is UIStateToggleBtn).ToList();
-				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t == name))
+				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => Texts(c.gameObject).Contains(name)) ?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t == name))
 					?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t.StartsWith(name, StringComparison.OrdinalIgnoreCase)));
 				if (hit == null) continue;
 				UI.Press(hit);

@@ -26,12 +26,15 @@ namespace Player
 			return go;
 		}
 
-		public static GameObject Text(GameObject parent, string name, string text = "")
+		public static GameObject Text(GameObject parent, string name, string text = "", string key = null)
 		{
 			var go = Obj(parent, name, typeof(SpriteText));
 			var st = go.GetComponent<SpriteText>();
 			st.Text = text;
-			go.AddComponent<Label>().spriteText = st;
+			var label = go.AddComponent<Label>();
+			label.spriteText = st;
+			if (key == null) return go;
+			Set<Localizer>(go, l => { l.key = key; l.sourceText = text; l.label = label; });
 			return go;
 		}
 
@@ -130,7 +133,7 @@ namespace Player
 			Buttons(game, "Button_Back", "Button_Refresh", "Button_Hints", "Button_NextLevel");
 
 			var settings = Panel("Screen_Settings");
-			Text(settings, "Text_Title", "Settings");
+			Text(settings, "Text_Title", "Settings", "Settings");
 			Buttons(settings, "Button_Back");
 			var rows = List(settings);
 			foreach (var t in new[] { "ColorBlind", "Audio", "AudioMood", "Language" })
@@ -146,7 +149,7 @@ namespace Player
 			Stars(end);
 
 			var hints = Panel("Popup_GetHints");
-			Text(hints, "Text_Title", "Get more hints");
+			Text(hints, "Text_Title", "Get More Hints", "GetHintsTitle");
 			for (int i = 1; i <= 4; i++)
 			{
 				var b = Obj(hints, "Button_HintsPack_0" + i, typeof(UIButton));
@@ -159,14 +162,14 @@ namespace Player
 			Text(locked, "Text_Body", "Next level is locked");
 			Buttons(locked, "Button_OK");
 			var packEnd = Panel("Popup_PackEnd");
-			Text(packEnd, "Text_Title", "Pack completed!");
+			Text(packEnd, "Text_Title", "Pack Complete!", "PackCompleteTitle");
 			Buttons(packEnd, "Button_NextPack", "Button_ReplayPack");
 			var tryPack = Panel("Popup_TryPack_01");
 			Texts(tryPack, "Text_Title", "Text_Body", "Text_Right");
 			Buttons(tryPack, "Button_Buy", "Button_Trial", "Button_Close");
 
 			var cross = Panel("Popup_CrossPromote");
-			Text(cross, "Text_Title", "More games");
+			Text(cross, "Text_Title", "More Games", "MoreGames");
 			List(cross);
 			Buttons(cross, "Button_Close");
 
@@ -174,7 +177,7 @@ namespace Player
 			Texts(alert, "Text_Title", "Text_Body");
 			for (int i = 0; i < 3; i++) Text(Obj(alert, "Button_" + i, typeof(UIButton)), "Text_Button_" + i);
 			var store = Panel("Screen_Store");
-			Text(store, "Text_Title", "Store");
+			Text(store, "Text_Title", "Store", "StoreTitle");
 			List(store);
 			Buttons(store, "Button_Back");
 			Text(Panel("Popup_Tutorial"), "Text_Body");
