@@ -115,6 +115,6 @@ public class Label : MonoBehaviour
 
         output += line;
 
-        return output.Substring(1, output.Length - 1);
+        return localizer.letterWordWrap ? output : output.Substring(1, output.Length - 1);
     }
 }
