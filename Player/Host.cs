@@ -174,6 +174,7 @@ namespace Player
 			}
 			var text = TextOf(g);
 			if (!string.IsNullOrEmpty(text)) sb.Append(pad).Append(g.name).Append(": ").Append(text.Replace("\n", " / ")).Append('\n');
+			var sl = g.GetComponent<UISlider>(); if (sl != null) sb.Append(pad).Append(g.name).Append(": ").Append(sl.Value.ToString("0.00", CultureInfo.InvariantCulture)).Append('\n');
 			var st = g.GetComponent<Stars>();
 			if (st != null && StarsShown(st)) sb.Append(pad).Append(StarsText(st)).Append('\n');
 			var ps = g.GetComponent<PackedSprite>();
