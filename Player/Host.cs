@@ -123,8 +123,8 @@ namespace Player
 			foreach (var panel in ShowingPanels().AsEnumerable().Reverse().Select(p => p.gameObject))
 			{
 				var all = panel.GetComponentsInChildren<Component>().Where(c => c is UIButton || c is UIStateToggleBtn).ToList();
-				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t == name))
-					?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t.StartsWith(name, StringComparison.OrdinalIgnoreCase)));
+				Func<Component, IEnumerable<string>> texts = c => Texts(c.gameObject).Concat(c.transform.parent?.gameObject == panel ? Enumerable.Empty<string>() : Texts(c.transform.parent?.gameObject));
+				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => texts(c).Any(t => t == name)) ?? all.FirstOrDefault(c => texts(c).Any(t => t.StartsWith(name, StringComparison.OrdinalIgnoreCase)));
 				if (hit == null) continue;
 				UI.Press(hit);
 				return;
