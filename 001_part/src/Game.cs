@@ -304,6 +304,7 @@ public class Game : MonoBehaviour {
 	IEnumerator Next()
 	{
 		Prefs.Save();
+		if (pack == null) yield break;
 		// Reached the end of trial packs That means we need to request purchase
 		if (pack.IsLocked() && level >= pack.trialLevels)
 		{

@@ -229,7 +229,7 @@ public class InGameScreen : Menu {
 			AdManager.instance.ShowInterstitialAd();
 		}
 
-		LevelSelectMenu.GetInstance().Show(pack, level - 1);
+		if (pack != null) LevelSelectMenu.GetInstance().Show(pack, level - 1); else MainMenu.GetInstance().Show();
 	}
 	
 	void Button_BackClick() {

@@ -250,7 +250,7 @@ public class LevelEndPopup : MonoBehaviour
 		}
 		
 		// Pack order is zero-based and shown one-based, so order 0 reads "1".
-		text = text.Replace("%LEVEL", this.level.ToString()).Replace("%PACK", (this.pack.order + 1).ToString()).Replace("%MOVES", this.moves.ToString()).Replace("%BEST", this.best.ToString());
+		text = text.Replace("%LEVEL", this.level.ToString()).Replace("%PACK", (this.pack == null ? 0 : this.pack.order + 1).ToString()).Replace("%MOVES", this.moves.ToString()).Replace("%BEST", this.best.ToString());
 
 		postHT["caption"] = text;
 		
