@@ -23,6 +23,7 @@ namespace Player
 			return Capture(() =>
 			{
 				H.Reset();
+				H.UrlOpened += u => Console.WriteLine("[url] " + u);
 				Quit = false;
 				H.PersistentDataPath = dataPath ?? DefaultDataPath;
 				Directory.CreateDirectory(H.PersistentDataPath);
@@ -123,8 +124,8 @@ namespace Player
 			foreach (var panel in ShowingPanels().AsEnumerable().Reverse().Select(p => p.gameObject))
 			{
 				var all = panel.GetComponentsInChildren<Component>().Where(c => c is UIButton || c is UIStateToggleBtn).ToList();
-				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t == name))
-					?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent?.gameObject)).Any(t => t.StartsWith(name, StringComparison.OrdinalIgnoreCase)));
+				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent == panel.transform ? null : c.transform.parent?.gameObject)).Any(t => t == name))
+					?? all.FirstOrDefault(c => Texts(c.gameObject).Concat(Texts(c.transform.parent == panel.transform ? null : c.transform.parent?.gameObject)).Any(t => t.StartsWith(name, StringComparison.OrdinalIgnoreCase)));
 				if (hit == null) continue;
 				UI.Press(hit);
 				return;
