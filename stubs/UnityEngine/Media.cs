@@ -160,7 +160,7 @@ namespace UnityEngine
 		public void Play() { if (clip != null) until = Time.time + clip.length; }
 		public void Stop() => until = -1;
 		public void Pause() => until = -1;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { if (clip != null) Console.WriteLine("[sound] " + clip.name + (AudioListener.pause || AudioListener.volume == 0 ? " (muted)" : "")); }
 	}
 
 	public static class AudioListener
