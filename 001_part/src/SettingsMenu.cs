@@ -202,7 +202,7 @@ public class SettingsMenu : Menu {
         }
 
         mapper.toggleButtons["Toggle_AudioMood"].SetState((ServerData.audioMood == "MAJOR") ? 0 : 1);
-        clip = (ServerData.audioMood == "MAJOR") ? Resources.Load("Audio/SFX/Minor/Success Min") as AudioClip : Resources.Load("Audio/SFX/Major/Success C Maj") as AudioClip;
+        clip = (ServerData.audioMood == "MINOR") ? Resources.Load("Audio/SFX/Minor/Success Min") as AudioClip : Resources.Load("Audio/SFX/Major/Success C Maj") as AudioClip;
 	}
 
 	void Button_LikeUsClick () {
