@@ -23,6 +23,7 @@ namespace Player
 			return Capture(() =>
 			{
 				H.Reset();
+				H.UrlOpened += u => Console.WriteLine("[url] " + u);
 				Quit = false;
 				H.PersistentDataPath = dataPath ?? DefaultDataPath;
 				H.ResourcesRoot = Environment.GetEnvironmentVariable("PLAYER_RESOURCES") ?? H.ResourcesRoot;
