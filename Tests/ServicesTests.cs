@@ -22,7 +22,7 @@ public class ServicesTests
 		return string.Concat(s.solution.Select(m => "swipe " + m.ToString().ToLower() + ";"));
 	}
 
-	/// A Player copy whose LocalSettings point at its own server of stubs/server's files, these replaced (null: gone);
+	/// The Player with Resources whose LocalSettings point at its own server of stubs/server's files, these replaced (null: gone);
 	/// between(folder) runs between |-phases. Gives the transcript and request log.
 	static (string o, string log) Variant(Dictionary<string, string> files, string commands, string data = null, Action<string> between = null)
 	{
@@ -37,13 +37,13 @@ public class ServicesTests
 		}
 		foreach (var f in Directory.GetFiles(srv, "*", SearchOption.AllDirectories)) Copy(f, srv, dir);
 		foreach (var (k, v) in files) { if (v == null) File.Delete(Path.Combine(dir, k)); else File.WriteAllText(Path.Combine(dir, k), v); }
-		foreach (var f in Directory.GetFiles(src, "Player.*").Concat(new[] { "Game.dll", "Stubs.dll", "System.IO.Hashing.dll" }.Select(n => Path.Combine(src, n)))
-			.Concat(Directory.GetFiles(Path.Combine(src, "Resources"), "*", SearchOption.AllDirectories))) Copy(f, src, bin);
+		foreach (var f in Directory.GetFiles(Path.Combine(src, "Resources"), "*", SearchOption.AllDirectories)) Copy(f, src, bin);
 		var server = Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory {dir}") { RedirectStandardError = true });
 		var log = server.StandardError.ReadToEndAsync();
 		for (int i = 0; i < 100; i++) { try { using var c = new TcpClient(); c.Connect("127.0.0.1", port); break; } catch { Thread.Sleep(50); } }
-		var psi = new ProcessStartInfo("dotnet", [Path.Combine(bin, "Player.dll")]) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+		var psi = new ProcessStartInfo("dotnet", [Path.Combine(src, "Player.dll")]) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
 		psi.Environment["PLAYER_DATA"] = data ?? Play.NewData();
+		psi.Environment["PLAYER_RESOURCES"] = Path.Combine(bin, "Resources");
 		psi.Environment["LANG"] = psi.Environment["LC_ALL"] = "en_US.UTF-8";
 		using var p = Process.Start(psi);
 		var err = p.StandardError.ReadToEndAsync();
