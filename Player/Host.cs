@@ -145,7 +145,10 @@ namespace Player
 
 		static IEnumerable<string> Texts(GameObject g) => g == null ? Enumerable.Empty<string>() : g.GetComponentsInChildren<Transform>().Select(t => TextOf(t.gameObject)).Where(s => !string.IsNullOrEmpty(s));
 
-		static string TextOf(GameObject g)
+		// EZGUI draws "[#rrggbb]" as a colour change, not as text.
+		static string TextOf(GameObject g) => RawTextOf(g) is string t ? System.Text.RegularExpressions.Regex.Replace(t, @"\[#[0-9a-fA-F]{6}\]", "") : null;
+
+		static string RawTextOf(GameObject g)
 		{
 			var label = g.GetComponent<Label>();
 			if (label != null && (label.textMesh != null || label.spriteText != null)) return Visible(label.spriteText) ? label.Text : label.textMesh != null ? label.Text : null;

@@ -72,7 +72,7 @@ public class PlayTests
 	public void PlayingABoardMovesCountsRestartsAndGoesBack()
 	{
 		var s = Steps(Play.Run("", Level1 + "key DownArrow;swipe right;key R;swipe right;click Button_Refresh;key R;key R;key R;wait 3;key R;key R;key R;key R;key R;key UpArrow;wait 3;click Button_Back"));
-		Assert.Contains("Text_LevelAndNumber: Level 1\n  Text_Best: Best 1\n  Text_Current: moves 0/8\n  Text_PackName: [#fe7474]+10[#ffffff]?", s[5]);
+		Assert.Contains("Text_LevelAndNumber: Level 1\n  Text_Best: Best 1\n  Text_Current: moves 0/8\n  Text_PackName: +10?", s[5]);
 		Assert.Contains("    .. .. ..\n    .r .r ##\n    R. R. ..\n  colours: r=red", s[5]);
 		Assert.Contains("== Popup_Tutorial ==", s[6]);
 		Assert.Contains("moves 0/8", s[6]);
@@ -142,17 +142,17 @@ public class PlayTests
 		var s = Steps(Play.Run("", Level1 + "click Button_Hints;wait 2;click Button_Again;" + Repeat(Waste, 4) + "click Button_Hints;click Button_Restart;" + Repeat(spend, 9) + "click Button_Hints;click Invite;" + Repeat(spend, 3) + "click Button_Hints"));
 		Assert.Contains("moves 1/8", s[6]);
 		Assert.Contains("Rr Rr ##", s[6]);
-		Assert.Contains("+9[", s[6]);
+		Assert.Contains("+9?", s[6]);
 		Assert.Contains("== Popup_StateUnsolvable ==\n  Text_Body: Not enough moves left", s[17]);
 		Assert.Contains("moves 0/8", s[18]);
 		Assert.DoesNotContain("Popup_StateUnsolvable", s[18]);
-		Assert.Contains("+0[", s[^13]);
+		Assert.Contains("+0?", s[^13]);
 		Assert.Contains("[Button_0] Invite", s[^13]);
 		Assert.Contains("[post] invite", s[^12]);
-		Assert.Contains("+3[", s[^12]);
+		Assert.Contains("+3?", s[^12]);
 		Assert.Contains("== Popup_GetHints ==", s[^2]);
 		var off = Steps(NoServer(Level1 + Repeat(spend, 10) + "click Button_Hints"));
-		Assert.Contains("+0[", off[^2]);
+		Assert.Contains("+0?", off[^2]);
 		Assert.Contains("[alert] No Internet Connection", off[^2]);
 	}
 

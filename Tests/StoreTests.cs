@@ -89,7 +89,7 @@ public class StoreTests
 		var bought = Play.After(o, "click Button_HintsPack_02");
 		Assert.Contains("[purchase] failed hintpack2 (unpaid)", bought);
 		Assert.DoesNotContain("Popup_GetHints", bought.Substring(0, bought.IndexOf("\n> ")));
-		Assert.Contains("Text_PackName: [#fe7474]+0", bought);
+		Assert.Contains("Text_PackName: +0", bought);
 		Assert.DoesNotContain("Popup_GetHints", Play.After(o, "key Escape").Split("\n> ")[0]);
 		Assert.DoesNotContain("Popup_GetHints", Play.After(o, "click Button_Close"));
 	}
