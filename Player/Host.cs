@@ -104,8 +104,8 @@ namespace Player
 					case "key": H.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
 					case "swipe": Swipe(arg); break;
 					case "wait": H.RunSeconds(float.Parse(arg, CultureInfo.InvariantCulture)); break;
-					case "answer": Natives.Answer(arg); break;
-					case "cancel": Natives.Cancel(); break;
+					case "answer": if (!EtceteraAndroid.HostAnswerPrompt(arg) && !EtceteraAndroid.HostPressAlertButton(arg)) Console.WriteLine("* no native prompt or alert is showing"); break;
+					case "cancel": if (!EtceteraAndroid.HostCancelPrompt()) Console.WriteLine("* no native prompt is showing"); break;
 					case "gui": H.PressGuiButton(arg); break;
 					case "network": H.NetworkReachable = arg != "off"; break;
 					case "quit": H.Shutdown(); Quit = true; return;
@@ -127,7 +127,7 @@ namespace Player
 			H.SetMouse(c + d * len, false);
 		}
 
-		public static List<UIBistateInteractivePanel> ShowingPanels() => UI.ShowingPanels();
+		public static List<UIBistateInteractivePanel> ShowingPanels() => UIBistateInteractivePanel.ShowingInOrder.ToList();
 
 		static void Click(string name)
 		{
@@ -137,7 +137,7 @@ namespace Player
 				Func<Component, IEnumerable<string>> texts = c => Texts(c.gameObject).Concat(c.transform.parent?.gameObject == panel ? Enumerable.Empty<string>() : Texts(c.transform.parent?.gameObject));
 				var hit = all.FirstOrDefault(c => c.name == name) ?? all.FirstOrDefault(c => Texts(c.gameObject).Contains(name)) ?? all.FirstOrDefault(c => texts(c).Any(t => t == name)) ?? all.FirstOrDefault(c => texts(c).Any(t => t.StartsWith(name, StringComparison.OrdinalIgnoreCase)));
 				if (hit == null) continue;
-				UI.Press(hit);
+				((AutoSpriteControlBase)hit).Click();
 				return;
 			}
 			Console.WriteLine("* no button " + name + " on the screen");
@@ -151,13 +151,13 @@ namespace Player
 		static string RawTextOf(GameObject g)
 		{
 			var label = g.GetComponent<Label>();
-			if (label != null && (label.textMesh != null || label.spriteText != null)) return Visible(label.spriteText) ? label.Text : label.textMesh != null ? label.Text : null;
+			if (label != null && (label.textMesh != null || label.spriteText != null)) return Visible(label.spriteText) || label.textMesh != null ? label.Text : null;
 			var st = g.GetComponent<SpriteText>();
 			if (st != null) return Visible(st) ? st.Text : null;
 			return g.GetComponent<TextMesh>()?.text;
 		}
 
-		static bool Visible(SpriteText st) => st == null || !UI.Hidden(st);
+		static bool Visible(SpriteText st) => st == null || !st.IsHidden();
 
 		public static string Screen()
 		{
@@ -182,7 +182,7 @@ namespace Player
 				var stars = g.GetComponentInChildren<Stars>();
 				if (stars != null && StarsShown(stars)) bits.Add(StarsText(stars));
 				if (g.GetComponentsInChildren<PackedSprite>().Any(s => s.name == "Lock" && Shown(s))) bits.Add("(locked)");
-				if (button is UIStateToggleBtn tog) bits.Add("state " + UI.State(tog));
+				if (button is UIStateToggleBtn tog) bits.Add("state " + tog.StateNum + " (" + tog.StateName + ")");
 				sb.Append(pad).Append('[').Append(g.name).Append(']').Append(bits.Count > 0 ? " " + string.Join(" | ", bits) : "").Append('\n');
 				return;
 			}
@@ -228,19 +228,5 @@ namespace Player
 		}
 
 		static char Letter(int color) => color < Scenes.PaletteNames.Length ? Scenes.PaletteNames[color][0] : (char)('a' + color);
-	}
-
-	static class UI
-	{
-		public static List<UIBistateInteractivePanel> ShowingPanels() => UIBistateInteractivePanel.ShowingInOrder.ToList();
-		public static void Press(Component c) => ((AutoSpriteControlBase)c).Click();
-		public static bool Hidden(SpriteText st) => st.IsHidden();
-		public static string State(UIStateToggleBtn t) => t.StateNum + " (" + t.StateName + ")";
-	}
-
-	static class Natives
-	{
-		public static void Answer(string text) { if (!EtceteraAndroid.HostAnswerPrompt(text) && !EtceteraAndroid.HostPressAlertButton(text)) Console.WriteLine("* no native prompt or alert is showing"); }
-		public static void Cancel() { if (!EtceteraAndroid.HostCancelPrompt()) Console.WriteLine("* no native prompt is showing"); }
 	}
 }
