@@ -78,8 +78,10 @@ public class RulesTests
 		var b = Make(from.Split('|'));
 		Assert.Equal(moved, b.Move(move));
 		Assert.Equal(Make(to.Split('|')).ToPawnsSignature(), b.ToPawnsSignature());
+		Assert.Equal(!moved, b.InInitialState());
 		b.Restart();
 		Assert.Equal(Make(from.Split('|')).ToPawnsSignature(), b.ToPawnsSignature());
+		Assert.True(b.InInitialState());
 	}
 
 	[Fact]

@@ -92,6 +92,7 @@ public class StartTests
 		Assert.Equal("game://open", uri["_path"]);
 		Assert.Equal("1", uri["x"]);
 		Assert.Equal(new List<string> { "2", "3" }, uri["ids"]);
+		Assert.Equal("1", UVUtil.getHashtableFromURI("game://open?x=1")["x"]);
 		Assert.Equal(new object[] { 7L, 7L, 2L, 42L, 0L }, new object[] { UVUtil.ToLong(7), UVUtil.ToLong(7L), UVUtil.ToLong(2.9), UVUtil.ToLong("42"), UVUtil.ToLong(null) });
 		Assert.Equal(2.5, UVUtil.ToDouble("2.5"));
 		Assert.Equal("héllo", UVUtil.GetString(UVUtil.GetBytes("héllo")));

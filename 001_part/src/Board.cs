@@ -1003,7 +1003,7 @@ public class Cell
                 return (i as Pawn).Equals(cellPawn);
             }
         }
-        return false;
+        return cellPawn == null;
     }
 
     public int GetSqrDistance(Cell cell)

@@ -148,6 +148,7 @@ public class InGameScreen : Menu {
 	string levelJson;
 
 	public void Show(string levelJson) {
+		this.pack = null;
 		this.levelJson = levelJson;
 
 		CreateGame();

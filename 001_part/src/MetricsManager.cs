@@ -126,10 +126,10 @@ public class MetricsManager : MonoBehaviour
 		if (ServerData.debugLog)
 		    Debug.Log ("Metrics : SessionStart");
 		
+		long sessionId = GetSessionId();
 		foreach(MetricsServiceBase Om in metricsServices)
 		{
-			// The id is computed again for each service.
-			Om.NotifySessionStart(GetSessionId());
+			Om.NotifySessionStart(sessionId);
 		}
 	}
 

@@ -8,7 +8,7 @@ public class PackManager : MonoBehaviour
 	
 	static PackManager instance;
 	
-	public PackManager ()
+	void Awake ()
 	{
 		LoadPacks ();
 	}

@@ -195,8 +195,8 @@ public class UVUtil
 
 		string[] queries = queryString.Split(new char[] {'&'});
 		
-		// Fewer than two '&'-separated parts returns only "_path".
-		if(queries.Length < 2)
+		// An empty query returns only "_path".
+		if(queryString.Length == 0)
 		{
 			return ht;
 		}
