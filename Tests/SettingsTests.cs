@@ -190,7 +190,7 @@ public class SettingsTests
 		var pm = new GameObject("PromoManager").AddComponent<PromoManager>();
 		UnityEngine.Host.NetworkReachable = online;
 		var old = Console.Out; var sw = new StringWriter(); Console.SetOut(sw);
-		try { pm.GetPromoCode(); EtceteraAndroid.HostAnswerPrompt(code); return settings.ContainsKey("PromoAndroid") ? sw + "active " + pm.hasActivePromos : sw.ToString(); }
+		try { pm.GetPromoCode(); EtceteraAndroid.HostAnswerPrompt(code); return sw + "active " + pm.hasActivePromos; }
 		finally { Console.SetOut(old); ServerData.settings = null; ServerData.ready = false; }
 	}
 
@@ -214,6 +214,7 @@ public class SettingsTests
 		Assert.Contains("[alert] No Internet Connection", Promo(all, "OPEN", online: false));
 		Assert.Contains("[alert] Oops", Promo(all, "OPEN", ready: false));
 		Assert.Contains("[alert] Oops", Promo(new Hashtable(), "OPEN"));
+		Assert.EndsWith("active False", Promo(new Hashtable(), "OPEN"));
 	}
 
 	[Fact]
@@ -242,5 +243,10 @@ public class SettingsTests
 		Assert.True(Make("LevelComplete", 10, 2).Completed());
 		Assert.False(Make("LevelComplete", 11, 0).Completed());
 		Assert.Null(Make("Other", 0, 0));
+		Assert.Null(f.MakeAchievement(new Hashtable { { "GooglePlayId", "x" }, { "Event", new Hashtable { { "Type", "PackComplete" }, { "Pack", "pack99" } } } }));
+		var list = (ArrayList)((Hashtable)LocalSettings.GetSettings()["AchievementsManager"])["Achievements"];
+		list.Add(new Hashtable { { "GooglePlayId", "x" }, { "Event", new Hashtable { { "Type", "Other" } } } });
+		try { Assert.Equal(6, new GameObject("a").AddComponent<AchievementSettings>().GetAchievements().Count); }
+		finally { list.RemoveAt(list.Count - 1); }
 	}
 }

@@ -23,11 +23,11 @@ public class AchievementFactory
 		if( eventData.ContainsKey("Pack") )
 		{
 			pack = PackManager.GetInstance().GetPack(eventData["Pack"].ToString());
-			// A pack name that does not resolve is only logged, and the achievement is still built
-			// with a null pack.
+			// A pack name that does not resolve is logged, and no achievement is built.
 			if( pack == null )
 			{
 				Debug.LogError( "Missing Pack " + eventData["Pack"].ToString() );
+				return null;
 			}
 		}
 		// A missing Level or Stars entry counts as 0.

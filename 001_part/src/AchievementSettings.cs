@@ -45,7 +45,8 @@ public class AchievementSettings : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Builds new Achievement objects on every call, one per "Achievements" entry, in list order.
+	/// Builds new Achievement objects on every call, one per "Achievements" entry that the factory
+	/// can build, in list order.
 	/// </summary>
 	public List<Achievement> GetAchievements()
 	{
@@ -57,7 +58,9 @@ public class AchievementSettings : MonoBehaviour
 
 		foreach(Hashtable achievementData in achievementList)
 		{
-			achievements.Add(factory.MakeAchievement(achievementData));
+			Achievement achievement = factory.MakeAchievement(achievementData);
+			if(achievement != null)
+				achievements.Add(achievement);
 		}
 
 		return achievements;

@@ -88,6 +88,10 @@ public class PromoManager : MonoBehaviour
 
         get
         {
+            if (promoData == null)
+            {
+                return false;
+            }
             foreach (Hashtable promo in promoData)
             {
                 if (PromoIsActive(promo))
