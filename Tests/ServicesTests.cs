@@ -136,6 +136,8 @@ public class ServicesTests
 		var off = Segments(Play.Run("", Boot + Start(1) + "network off;click Button_Back;network on;click Button_Level_001;click Button_Back"), "click Button_Back");
 		Assert.DoesNotContain("interstitial", off[1]);
 		Assert.Contains("[ad] Chartboost interstitial", off[2]);
+		var unknown = Shipped.Replace("\"Interstitials\":[\"Chartboost\"", "\"Interstitials\":[\"Unknown\",\"Chartboost\"").Replace(",\"V4C\":[]", "");
+		Assert.Contains("[ad] Chartboost interstitial", Play.After(Variant(new() { ["settings.json"] = unknown }, Boot + Start(1) + "click Button_Back").o, "click Button_Back"));
 	}
 
 	[Fact]
@@ -270,7 +272,11 @@ public class ServicesTests
 			Assert.Equal("levelpack11", sd.GetAllPacksProduct().getPackIds()[10]);
 			Assert.Equal("removeads", sd.GetNoAdsForSale().getProductIdentifier());
 			Assert.Equal(2f, sd.GetAdMinutes());
+			ServerData.settings.Remove("AdMin");
+			Assert.Equal(2f, sd.GetAdMinutes());
 			var ads = new GameObject("Ads").AddComponent<ServerDataAdSettings>();
+			Assert.Equal(new[] { "Chartboost", "AdMob" }, ads.GetAdSystems());
+			ads.settings.Remove("V4C");
 			Assert.Equal(new[] { "Chartboost", "AdMob" }, ads.GetAdSystems());
 			Assert.Equal(120, ads.adSeconds);
 		}

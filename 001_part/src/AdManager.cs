@@ -366,6 +366,7 @@ public class AdManager : MonoBehaviour
 	private void LoadInterstitials()
 	{
 		List<string> keys = settings.GetInterstitialsAdSystems ();
+		keys.RemoveAll (key => adSystems[key] == null);
 		IAdSystem[] items = new IAdSystem[keys.Count];
 		int index = 0;
 		foreach(string key in keys)
@@ -381,6 +382,7 @@ public class AdManager : MonoBehaviour
 	private void LoadBanners()
 	{
 		List<string> keys = settings.GetBannersAdSystems ();
+		keys.RemoveAll (key => adSystems[key] == null);
 		IAdSystem[] items = new IAdSystem[keys.Count];
 		int index = 0;
 		foreach(string key in keys)
@@ -396,6 +398,7 @@ public class AdManager : MonoBehaviour
 	private void LoadVideos()
 	{
 		List<string> keys = settings.GetVideosAdSystems ();
+		keys.RemoveAll (key => adSystems[key] == null);
 		IAdSystem[] items = new IAdSystem[keys.Count];
 		int index = 0;
 		foreach(string key in keys)
@@ -411,6 +414,7 @@ public class AdManager : MonoBehaviour
 	private void LoadV4C()
 	{
 		List<string> keys = settings.GetV4CAdSystems ();
+		keys.RemoveAll (key => adSystems[key] == null);
 		IAdSystem[] items = new IAdSystem[keys.Count];
 		int index = 0;
 		foreach(string key in keys)

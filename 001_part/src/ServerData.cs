@@ -519,7 +519,7 @@ public class ServerData : MonoBehaviour
     public float GetAdMinutes()
     {
         if (settings == null) return 5f;
-        if (!settings.ContainsKey("AdMin")) { return 5f;}
+        if (!settings.ContainsKey("AdMinAndroid")) { return 5f;}
         return (float) UVUtil.ToDouble(settings["AdMinAndroid"]);
     }
 

@@ -95,10 +95,10 @@ public class ServerDataAdSettings : MonoBehaviour
 	private List<string> GetStringList(string key)
 	{
 		if(settings == null)
-			return null;
+			return new List<string>();
 		
 		if(!settings.ContainsKey(key))
-			return null;
+			return new List<string>();
 		
 		List<string> systemNames = new List<string>();
 		ArrayList list = (ArrayList)settings[key];
