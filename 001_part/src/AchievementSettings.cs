@@ -52,6 +52,8 @@ public class AchievementSettings : MonoBehaviour
 	{
 		AchievementFactory factory = new AchievementFactory();
 		List<Achievement> achievements = new List<Achievement>();
+		if(settings == null)
+			return achievements;
 
 		ArrayList achievementList = settings["Achievements"] as ArrayList;
 

@@ -24,7 +24,8 @@ public class LevelSwitcher : MonoBehaviour {
 
 	/// <summary>
 	/// Level numbers are 1-based. With switchLevel at -1 the pack is only decoded. Otherwise the
-	/// edited pack goes to the log as JSON and is not saved.
+	/// edited pack goes to the log as JSON and is not saved; a level that can't be generated is
+	/// logged as an error instead.
 	/// </summary>
 	IEnumerator Switch () {
 		levelPackAL = (ArrayList) MiniJSON.jsonDecode(originalPack.text);
@@ -62,6 +63,10 @@ public class LevelSwitcher : MonoBehaviour {
 				} else {
 					yield return true;
 				}
+			}
+			if (attempts < 0) {
+				Debug.LogError("No level of " + moves + " moves found");
+				yield break;
 			}
 		}
 		

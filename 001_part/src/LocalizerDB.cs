@@ -204,7 +204,7 @@ public class LocalizerDB
 		foreach (string key in hashtable.Keys)
 		{
 			Hashtable value = (Hashtable)hashtable[key];
-			string _text = value["text"].ToString();
+			string _text = value["text"].ToString().Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n");
 
 			content += "\"" + key + "\" = \"" + _text + "\";\n";
 		}

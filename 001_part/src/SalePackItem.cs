@@ -63,4 +63,8 @@ public class SalePackItem : MonoBehaviour {
             ServerData.onReceiveSettings += UpdateValues;
         }
 	}
+
+	void OnDestroy(){
+		ServerData.onReceiveSettings -= UpdateValues;
+	}
 }

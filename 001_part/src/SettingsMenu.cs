@@ -76,6 +76,10 @@ public class SettingsMenu : Menu {
         LoginManager.onReceviedUserData += OnReceivedUserData;
 	}
 
+	void OnDestroy () {
+		LoginManager.onReceviedUserData -= OnReceivedUserData;
+	}
+
     public override void Show()
     {
 		UpdatePromoButton ();
