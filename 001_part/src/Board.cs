@@ -323,9 +323,9 @@ public class Board
                 }
                 break;
             case 2:
-                for(int y = height - 1; y >= 0; y--)
+                for(int y = 0; y < height; y++)
                 {
-                    for(int x = 0; x < width; x++)
+                    for(int x = width - 1; x >= 0; x--)
                     {
                         if(CreatePawn(x, y) == null) continue;
                         if(pawnsCreated == numberOfPawns) break;

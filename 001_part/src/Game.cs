@@ -199,7 +199,7 @@ public class Game : MonoBehaviour {
 		
 		// Compute best solution for the board
 		solver.Solve(board);
-		minMovesForLevel = (solver as AStarSolver).solution.Count;
+		minMovesForLevel = solver.solution != null ? solver.solution.Count : 0;
 		restarts = 0;
 		if (pack != null && pack.order == 0 && level < 3)
 		{
@@ -364,11 +364,6 @@ public class Game : MonoBehaviour {
 				boardRenderer.HideBoard();
 				level++;
 				NewBoard();
-				
-				if (onNewBoard != null)
-				{
-					onNewBoard(level);
-				}
 			}
 			yield return true;
 		}

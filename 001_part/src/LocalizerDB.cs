@@ -182,7 +182,7 @@ public class LocalizerDB
 				
 				writer.WriteStartElement("string");
 				writer.WriteAttributeString("name", key);
-				writer.WriteRaw(_text);
+				writer.WriteString(_text.Replace("\\", "\\\\").Replace("'", "\\'"));
 				writer.WriteEndElement();
 				
 			}

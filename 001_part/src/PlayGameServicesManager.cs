@@ -101,6 +101,7 @@ public class PlayGameServicesManager : MonoBehaviour {
 	}
 
 	public void SignOut () {
+		shouldSignIn = false;
 		PlayGameServices.signOut();
 	}
 }

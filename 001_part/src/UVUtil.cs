@@ -333,6 +333,10 @@ public class UVUtil
         {
             return (long)obj;
         }
+        else if (obj is int || obj is System.Int32)
+        {
+            return (int)obj;
+        }
         else if (obj is string || obj is double)
         {
             return double.Parse (obj as string);
