@@ -88,7 +88,7 @@ public class LanguageToolsTests
 		Assert.Equal("Настройки", Text(ru, "Settings"));
 		Assert.Equal("Login", Text(ru, "Login"));
 		Assert.Contains(LocalizerDB.TO_TRANSLATE, Text(Lang(res, "German"), "Login"));
-		Assert.Contains(LocalizerDB.TO_TRANSLATE, File.ReadAllText(Path.Combine(Play.Root, "001_part", "Resources", "Localizations", "Russian.txt")));
+		Assert.Contains(LocalizerDB.TO_TRANSLATE, File.ReadAllText(Path.Combine(Play.Root, "Assets", "Resources", "Localizations", "Russian.txt")));
 
 		Run("TranslateAction.translateAll=true TranslateAction.replaceAll=true LocalizerDB.ExportForTranslation() LocalizerDB.ExportForAppleStrings()", "wait 1", res);
 		foreach (var l in LocalizerDB.supportedLanguages)

@@ -12,7 +12,7 @@ public class StoreTests
 
 	static List<Board.Movement> Solve(int pack, int level)
 	{
-		var levels = (ArrayList)File.ReadAllText(Path.Combine(Play.Root, "001_part/Resources/LevelPacks/pack" + pack + ".unity.txt")).jsonDecode();
+		var levels = (ArrayList)File.ReadAllText(Path.Combine(Play.Root, "Assets/Resources/LevelPacks/pack" + pack + ".unity.txt")).jsonDecode();
 		var b = new Board();
 		b.LoadHT((Hashtable)levels[level - 1]);
 		var s = new GameObject("Solver").AddComponent<AStarSolver>();
@@ -201,7 +201,7 @@ public class StoreTests
 	{
 		H.Reset();
 		H.PersistentDataPath = Play.NewData();
-		var pack = new LevelPack(File.ReadAllText(Path.Combine(Play.Root, "001_part/Resources/LevelPacks/pack3.unity.txt"))) { bundleIdentifier = "levelpack3" };
+		var pack = new LevelPack(File.ReadAllText(Path.Combine(Play.Root, "Assets/Resources/LevelPacks/pack3.unity.txt"))) { bundleIdentifier = "levelpack3" };
 		var sd = Settings(new Hashtable(), false);
 		ServerData.settings = null;
 		Assert.Null(sd.GetLevelPacksForSale());
