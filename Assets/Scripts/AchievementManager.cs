@@ -90,10 +90,10 @@ public class AchievementManager: MonoBehaviour
 	{
 		if( !Prime31.PlayGameServices.isSignedIn() )
 		{
-			PlayGameServicesManager.instance.onSignedIn += ShowAchieventsIfLoggedIn;
+			PlayGameServicesManager.instance.onSignedIn += ShowAchievementsIfLoggedIn;
 			// Success and failure share one handler, which removes both subscriptions, so each
 			// attempt opens the screen once whatever the outcome.
-			PlayGameServicesManager.instance.onLoginFailed += ShowAchieventsIfLoggedIn;
+			PlayGameServicesManager.instance.onLoginFailed += ShowAchievementsIfLoggedIn;
 			PlayGameServicesManager.instance.SignIn( false );
 		}
 		else
@@ -105,10 +105,10 @@ public class AchievementManager: MonoBehaviour
 	/*
 	 * Opens the google play achievements after a sign-in attempt.
 	 */
-	private void ShowAchieventsIfLoggedIn()
+	private void ShowAchievementsIfLoggedIn()
 	{
-		PlayGameServicesManager.instance.onSignedIn -= ShowAchieventsIfLoggedIn;
-		PlayGameServicesManager.instance.onLoginFailed -= ShowAchieventsIfLoggedIn;
+		PlayGameServicesManager.instance.onSignedIn -= ShowAchievementsIfLoggedIn;
+		PlayGameServicesManager.instance.onLoginFailed -= ShowAchievementsIfLoggedIn;
 		Prime31.PlayGameServices.showAchievements();
 	}
 

@@ -36,7 +36,7 @@ public class AdManager : MonoBehaviour
 	
 	private ServerDataAdSettings settings;
 
-	public Action onDismissIntersistial;
+	public Action onDismissInterstitial;
 	public Action onDismissVideo;
 	public Action onDismissV4C;
 	
@@ -233,8 +233,8 @@ public class AdManager : MonoBehaviour
 		
 		lastInterstitialDisplay = DateTime.Now;
 		
-		if(onDismissIntersistial != null)
-			onDismissIntersistial ();
+		if(onDismissInterstitial != null)
+			onDismissInterstitial ();
 	}
 	
 	private void FinishedVideo(string reason)

@@ -255,15 +255,15 @@ public class BoardRenderer : MonoBehaviour {
 		Rect r = new Rect(min.x, min.y, max.x - min.x, max.y - min.y - 2);
 		
 		// Mipmaps are on so that GetPixels(1) can read mip level 1 at half size, matching
-		// texture2. For example, a 400x600 grab becomes a 200x300 PNG.
+		// halfShot. For example, a 400x600 grab becomes a 200x300 PNG.
 		Texture2D shot = new Texture2D((int) r.width, (int) r.height, TextureFormat.RGB24, true);
 		shot.ReadPixels(r, 0, 0);
 		shot.Apply();
-		Texture2D texture2 = new Texture2D((int) (shot.width/2), (int) (shot.height/2));
-		texture2.SetPixels(shot.GetPixels(1));
-		texture2.Apply();
+		Texture2D halfShot = new Texture2D((int) (shot.width/2), (int) (shot.height/2));
+		halfShot.SetPixels(shot.GetPixels(1));
+		halfShot.Apply();
 	
-		byte[] bytes = texture2.EncodeToPNG();
+		byte[] bytes = halfShot.EncodeToPNG();
 		
 		// Writing the same name again overwrites the earlier file.
 		string path = Application.persistentDataPath + "/" + name;

@@ -9,7 +9,7 @@ public class Device {
 	public string token;
 	public string osVersion;
 
-	public delegate void APNSRequestHandler(bool suceeded);	
+	public delegate void APNSRequestHandler(bool succeeded);	
 
 	public event APNSRequestHandler onTokenRequestComplete;
 

@@ -15,7 +15,7 @@ public class LocalizerDB
 	public static readonly string SOURCE_TEXT = "sourceText";
 
 	public static SystemLanguage[] supportedLanguages = new SystemLanguage[]{SystemLanguage.English, SystemLanguage.Russian, SystemLanguage.German, SystemLanguage.French, SystemLanguage.Japanese, SystemLanguage.Korean, SystemLanguage.Portuguese, SystemLanguage.Italian, SystemLanguage.Spanish, SystemLanguage.Turkish};
-	static string[] localizedLanguaeName = new string[]{"english", "русский", "deutsch", "français", "日本の", "한국의", "português", "italiano", "español", "Türk"};
+	static string[] localizedLanguageName = new string[]{"english", "русский", "deutsch", "français", "日本の", "한국의", "português", "italiano", "español", "Türk"};
 	static string[] automaticTranslationStrings = new string[]{"automatic translation", "автоматический перевод", "automatische Übersetzung", "traduction automatique", "自動翻訳", "자동 번역", "tradução automática", "traduzione automatica", "traducción automática", "otomatik çeviri"};
 	public static string[] culture = new string[]{"en", "ru", "de", "fr", "ja", "ko", "pt", "it", "es", "tr"};
 
@@ -113,11 +113,11 @@ public class LocalizerDB
 	{
 		for(int i = 0; i < supportedLanguages.Length; i++) {
 			if(supportedLanguages[i] == language) {
-				return localizedLanguaeName[i];
+				return localizedLanguageName[i];
 			}
 		}
 
-		return localizedLanguaeName[0];
+		return localizedLanguageName[0];
 	}
 
 	public static string GetAutomaticTranslationString(SystemLanguage language)

@@ -9,7 +9,7 @@ public class LoginManager
 
 	public Action onLogin;
 	public Action onLoginFailed;
-	public static Action onReceviedUserData;
+	public static Action onReceivedUserData;
 
 	public static LoginManager GetInstance()
 	{
@@ -57,7 +57,7 @@ public class LoginManager
 			User.me.gender = Field(me, "gender");
 			User.me.birthday = Field(me, "birthday");
 			User.me.source = "Facebook";
-			if (onReceviedUserData != null) onReceviedUserData();
+			if (onReceivedUserData != null) onReceivedUserData();
 		});
 	}
 

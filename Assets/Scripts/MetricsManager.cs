@@ -60,9 +60,9 @@ public class MetricsManager : MonoBehaviour
 		device.GetData();
 		
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.Init();
+			service.Init();
 		}
 		
 		NotifySessionStart();
@@ -127,9 +127,9 @@ public class MetricsManager : MonoBehaviour
 		    Debug.Log ("Metrics : SessionStart");
 		
 		long sessionId = GetSessionId();
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifySessionStart(sessionId);
+			service.NotifySessionStart(sessionId);
 		}
 	}
 
@@ -144,9 +144,9 @@ public class MetricsManager : MonoBehaviour
 		if (ServerData.debugLog)
 		    Debug.Log ("Metrics : SessionEnd");
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifySessionEnd();
+			service.NotifySessionEnd();
 		}
 		
 		// Cleared only after every service has been told the session ended.
@@ -202,9 +202,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyPurchaseHints(packId, numberOfHints, packPrice, purchaseNumber);
+			service.NotifyPurchaseHints(packId, numberOfHints, packPrice, purchaseNumber);
 		}
 	}
 
@@ -216,9 +216,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}	
 
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyPurchaseLevelPack(pack, packPrice, purchaseNumber);
+			service.NotifyPurchaseLevelPack(pack, packPrice, purchaseNumber);
 		}
 	}
 
@@ -230,9 +230,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyShowAd(agency, location);
+	            service.NotifyShowAd(agency, location);
 	    }
 	}
 
@@ -244,9 +244,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyClickAd(agency, location);
+	            service.NotifyClickAd(agency, location);
 	    }
 	}
 
@@ -259,9 +259,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyLevelStart(pack, level);
+			service.NotifyLevelStart(pack, level);
 		}
 	}
 	
@@ -274,9 +274,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyLevelCompleted(pack, level, stars);
+			service.NotifyLevelCompleted(pack, level, stars);
 		}
 	}
 	
@@ -288,9 +288,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyLevelFail(pack, level);
+			service.NotifyLevelFail(pack, level);
 		}
 	}
 	
@@ -302,9 +302,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyLevelRestart(pack, level);
+			service.NotifyLevelRestart(pack, level);
 		}
 	}
 
@@ -317,9 +317,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyLevelUseHint(pack, level);
+	            service.NotifyLevelUseHint(pack, level);
 	    }
 	}
 
@@ -332,9 +332,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyShowedInviteWindow(pack, level);
+	            service.NotifyShowedInviteWindow(pack, level);
 	    }
 	}
 	
@@ -346,9 +346,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyInviteMessageSent(pack, level);
+	            service.NotifyInviteMessageSent(pack, level);
 	    }
 	}
 
@@ -361,9 +361,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyPostFBPhoto(pack, level);
+	            service.NotifyPostFBPhoto(pack, level);
 	    }
 	}
 	
@@ -375,9 +375,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 	    {
-	            Om.NotifyPostFBFeed(pack, level);
+	            service.NotifyPostFBFeed(pack, level);
 	    }
 	}
 
@@ -389,9 +389,9 @@ public class MetricsManager : MonoBehaviour
 			return;
 		}
 		
-		foreach(MetricsServiceBase Om in metricsServices)
+		foreach(MetricsServiceBase service in metricsServices)
 		{
-			Om.NotifyCrossPromoteInstall(gameName);
+			service.NotifyCrossPromoteInstall(gameName);
 		}
 	}
 	#endregion

@@ -103,7 +103,7 @@ public class ObjectMapper {
 		PackedSprite packedSprite = gameObject.GetComponent<PackedSprite>();
 		UIScrollList sList = gameObject.GetComponent<UIScrollList>();
 		UIProgressBar pBar = gameObject.GetComponent<UIProgressBar>();
-		EZScreenPlacement screenPlay = gameObject.GetComponent<EZScreenPlacement>();
+		EZScreenPlacement screenPlacement = gameObject.GetComponent<EZScreenPlacement>();
 		UITextField uiTextField = gameObject.GetComponent<UITextField>();
 		UIStateToggleBtn uiToggleButton = gameObject.GetComponent<UIStateToggleBtn>();
 
@@ -138,8 +138,8 @@ public class ObjectMapper {
 			sprites[packedSprite.gameObject.name] = packedSprite;
 		}
 
-		if(screenPlay != null){
-			placements[screenPlay.gameObject.name] = screenPlay;
+		if(screenPlacement != null){
+			placements[screenPlacement.gameObject.name] = screenPlacement;
 		}
 
 		if(uiTextField != null){

@@ -16,8 +16,8 @@ public class PackManager : MonoBehaviour
 	public static PackManager GetInstance ()
 	{
 		if (instance == null) {
-			GameObject blockManagerObject = new GameObject ("PackManager");
-			instance = blockManagerObject.AddComponent<PackManager> ();
+			GameObject packManagerObject = new GameObject ("PackManager");
+			instance = packManagerObject.AddComponent<PackManager> ();
 		}
 		
 		return instance;

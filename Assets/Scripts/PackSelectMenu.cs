@@ -72,10 +72,10 @@ public class PackSelectMenu : Menu
 	
 	public override void Show()
 	{
-		StartCoroutine( AsycShow() );
+		StartCoroutine( AsyncShow() );
 	}
 	
-	IEnumerator AsycShow()
+	IEnumerator AsyncShow()
 	{
 		// Polls every frame until FillPackListAsync sets isReady, because UpdateItems walks the
 		// item lists that coroutine fills.

@@ -50,13 +50,13 @@ public class PlayGameServicesManager : MonoBehaviour {
 	//unregister delegates
 	private void UnregisterDelegates () 
 	{
-		GPGManager.authenticationSucceededEvent -= OnAuthSuceeded;
+		GPGManager.authenticationSucceededEvent -= OnAuthSucceeded;
 		GPGManager.authenticationFailedEvent -= OnAuthFailed;
 	}
 
-	private void OnAuthSuceeded (string userId) 
+	private void OnAuthSucceeded (string userId) 
 	{
-		Debug.Log("OnAuthSuceeded : User id : " + userId);
+		Debug.Log("OnAuthSucceeded : User id : " + userId);
 
 		UnregisterDelegates();
 		shouldSignIn = true;
@@ -90,7 +90,7 @@ public class PlayGameServicesManager : MonoBehaviour {
 	public void SignIn (bool silently) 
 	{
 		Debug.Log("Attempt G+ login " + silently);
-		GPGManager.authenticationSucceededEvent += OnAuthSuceeded;
+		GPGManager.authenticationSucceededEvent += OnAuthSucceeded;
 		GPGManager.authenticationFailedEvent += OnAuthFailed;
 		
 		if (!silently) {

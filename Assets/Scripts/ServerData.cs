@@ -436,10 +436,10 @@ public class ServerData : MonoBehaviour
             {
                 yield return true;
             }
-            if (debugLog) Debug.Log (Time.time + "Getting settings file " + settingsURL + "       attempt : " + s );
-            // Each request bumps s. A run that sees s moved past its own serial knows another run
+            if (debugLog) Debug.Log (Time.time + "Getting settings file " + settingsURL + "       attempt : " + settingsRequests );
+            // Each request bumps settingsRequests. A run that sees it moved past its own serial knows another run
             // on this object has started since, and stops.
-            int serial = ++s;
+            int serial = ++settingsRequests;
             WWW www = new WWW(settingsURL);
             yield return www;
             
@@ -468,7 +468,7 @@ public class ServerData : MonoBehaviour
                 isDownForMaintenance = true;
                 // During maintenance it polls once a minute instead of every second.
                 yield return new WaitForSeconds(60);
-                if (s != serial) yield break;
+                if (settingsRequests != serial) yield break;
                 continue;
             } else {
                 isDownForMaintenance = false;
@@ -484,7 +484,7 @@ public class ServerData : MonoBehaviour
 
     }
 
-    int s = 0;
+    int settingsRequests = 0;
 
     public bool IsColorBlind()
     {

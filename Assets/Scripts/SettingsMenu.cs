@@ -73,11 +73,11 @@ public class SettingsMenu : Menu {
 
         // Subscribed once in Start, so the login label is refreshed whenever user data arrives,
         // even while the screen is hidden.
-        LoginManager.onReceviedUserData += OnReceivedUserData;
+        LoginManager.onReceivedUserData += OnReceivedUserData;
 	}
 
 	void OnDestroy () {
-		LoginManager.onReceviedUserData -= OnReceivedUserData;
+		LoginManager.onReceivedUserData -= OnReceivedUserData;
 	}
 
     public override void Show()

@@ -21,7 +21,7 @@ public class UVUtil
 		return ToShortNumber(num,2);
 	}
 
-	public static  string ToShortNumber(long num, int percision)
+	public static  string ToShortNumber(long num, int precision)
 	{
 		float snum = (float)num;
 		if(num >= 1000000)
@@ -29,12 +29,12 @@ public class UVUtil
 			snum/=1000000f;
 			// E.g. 1234567 at precision 2 gives "1.23M"; 1500 gives "1.5K". Negative values fall
 			// through to plain ToString.
-			return System.Math.Round((double)snum, percision)+"M";
+			return System.Math.Round((double)snum, precision)+"M";
 		}
 		else if(num>=1000)
 		{
 			snum/=1000f;
-			return System.Math.Round((double)snum, percision)+"K";
+			return System.Math.Round((double)snum, precision)+"K";
 		}
 		else if(num==0)
 		{

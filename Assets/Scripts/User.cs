@@ -11,7 +11,7 @@ public class User : MonoBehaviour
 	
 	public string source;
 	
-	public int lastOpenlevel
+	public int lastOpenLevel
 	{
 		get{ return Prefs.GetInt( "LastOpenLevel", 0 ); }
 		set{ Prefs.SetInt( "LastOpenLevel", value ); }
@@ -32,11 +32,11 @@ public class User : MonoBehaviour
 	{
 		// Encodes pack and level as one int, e.g. pack order 2, level 12 gives 3012. Keeps
 		// ordering only while level stays below 1000.
-		lastOpenlevel = (pack.order+1)*1000 + level;
+		lastOpenLevel = (pack.order+1)*1000 + level;
 		// Only ever raised, so reopening an earlier level keeps the furthest one.
-		if( mostProgressiveLevel < lastOpenlevel )
-			mostProgressiveLevel = lastOpenlevel;
+		if( mostProgressiveLevel < lastOpenLevel )
+			mostProgressiveLevel = lastOpenLevel;
 		if( ServerData.debugLog )
-			Debug.Log( "Last Open " + lastOpenlevel + "  Most Porgressive : " + mostProgressiveLevel );
+			Debug.Log( "Last Open " + lastOpenLevel + "  Most Porgressive : " + mostProgressiveLevel );
 	}
 }
