@@ -6,8 +6,6 @@ public class AchievementFactory
 {
 	private const string ID_KEY = "GooglePlayId";
 
-	static Dictionary<string,int> ce;
-
 	public AchievementFactory ()
 	{
 	

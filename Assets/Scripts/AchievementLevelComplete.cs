@@ -55,7 +55,7 @@ public class AchievementLevelComplete : Achievement
 		if(Completed())
 		{
 			UnregisterListeners();
-			if(onCompleted != null) onCompleted((Achievement)this);
+			if(onCompleted != null) onCompleted(this);
 		}
 	}
 }

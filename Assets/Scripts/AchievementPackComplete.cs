@@ -44,7 +44,7 @@ public class AchievementPackComplete : Achievement
 		{
 			// Unsubscribing before the callback means onCompleted fires at most once per object.
 			UnregisterListeners();
-			if(onCompleted != null) onCompleted((Achievement)this);
+			if(onCompleted != null) onCompleted(this);
 		}
 	}
 }

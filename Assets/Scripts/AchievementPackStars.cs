@@ -50,7 +50,7 @@ public class AchievementPackStars : Achievement
 		if(Completed())
 		{
 			UnregisterListeners();
-			if(onCompleted != null) onCompleted((Achievement)this);
+			if(onCompleted != null) onCompleted(this);
 		}
 	}
 }

@@ -12,14 +12,7 @@ public class AchievementSettings : MonoBehaviour
 	{
 		get
 		{
-			if (localSettings == null)
-			{
-				return null;
-			}
-			else
-			{
-				return localSettings;
-			}
+			return localSettings;
 		}
 	}
 

@@ -4,8 +4,6 @@ using UnityEngine;
 
 public class AdSystemFactory {
 
-	static Dictionary<string,int> cf;
-
 
 	public  AdSystemFactory(){}
 

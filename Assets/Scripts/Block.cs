@@ -15,8 +15,6 @@ public class Block : Item  {
 	
 	public override Hashtable ToHashtable()
 	{
-		Hashtable ht = base.ToHashtable();
-		
-		return ht;
+		return base.ToHashtable();
 	}
 }

@@ -283,8 +283,7 @@ public class Board
         // Only 0 to 3, so Start is never chosen. This relies on the enum order Left, Right, Up,
         // Down.
         int index = UnityEngine.Random.Range(0, 4);
-        Movement movement = (Movement)index;
-        return movement;
+        return (Movement)index;
     }
 
     /// <summary>

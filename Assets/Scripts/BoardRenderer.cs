@@ -259,7 +259,7 @@ public class BoardRenderer : MonoBehaviour {
 		Texture2D shot = new Texture2D((int) r.width, (int) r.height, TextureFormat.RGB24, true);
 		shot.ReadPixels(r, 0, 0);
 		shot.Apply();
-		Texture2D halfShot = new Texture2D((int) (shot.width/2), (int) (shot.height/2));
+		Texture2D halfShot = new Texture2D(shot.width/2, shot.height/2);
 		halfShot.SetPixels(shot.GetPixels(1));
 		halfShot.Apply();
 	

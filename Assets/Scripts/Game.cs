@@ -118,7 +118,7 @@ public class Game : MonoBehaviour {
 		
 		solved = board.IsSolved();
 		
-		if ((success && solved))
+		if (success && solved)
 		{
 			BoardSolved();
 		}

@@ -25,9 +25,7 @@ public class HintsPrompt : Menu
 			return null;
 		}
 		
-		HintsPrompt instance = popup.AddComponent<HintsPrompt>();
-		
-		return instance;
+		return popup.AddComponent<HintsPrompt>();
 	}
 
 	public override void Show()

@@ -34,8 +34,7 @@ public class InGameScreen : Menu {
 			return null;
 		}
 		
-		InGameScreen obj = screenObject.AddComponent<InGameScreen>();
-		return obj;
+		return screenObject.AddComponent<InGameScreen>();
 		
 	}
 

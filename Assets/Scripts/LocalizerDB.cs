@@ -45,9 +45,7 @@ public class LocalizerDB
 
 	public string GetPathForLanguage (SystemLanguage language)
 	{
-		string path = "Localizations/" + language;
-
-		return path;
+		return "Localizations/" + language;
 	}
 
 	public void SaveHashtable(SystemLanguage language, Hashtable ht) {
@@ -71,9 +69,7 @@ public class LocalizerDB
 	{
 		string json = GetLanguageFile(language).text;
 
-		Hashtable hashtable = (Hashtable)MiniJSON.jsonDecode(json);
-
-		return hashtable;
+		return (Hashtable)MiniJSON.jsonDecode(json);
 	}
 	
 	Dictionary<SystemLanguage,Hashtable> GetDictionaryHT() {

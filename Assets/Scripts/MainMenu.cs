@@ -26,8 +26,7 @@ public class MainMenu : Menu {
 			return null;
 		}
 		
-		MainMenu obj = screenObject.AddComponent<MainMenu>();
-		return obj;
+		return screenObject.AddComponent<MainMenu>();
 		
 	}
 	

@@ -20,7 +20,6 @@ public class MetricsManager : MonoBehaviour
 
 	#region private variables
 	private long sessionId = 0;
-	private static Dictionary<string, int> ch;
 	
 
 	#endregion (private variables)

@@ -25,9 +25,7 @@ public class NextLevelLockedMenu : Menu {
 			return null;
 		}
 
-		NextLevelLockedMenu menu = gObject.AddComponent<NextLevelLockedMenu>();
-
-		return menu;
+		return gObject.AddComponent<NextLevelLockedMenu>();
 	}
 
     public override void Show()

@@ -30,9 +30,7 @@ public class PackCompletedMenu : Menu {
 			return null;
 		}
 		
-		PackCompletedMenu menu = gObject.AddComponent<PackCompletedMenu>();
-		
-		return menu;
+		return gObject.AddComponent<PackCompletedMenu>();
 	}
 
     public override void Show()

@@ -34,7 +34,7 @@ public class PackSelectMenu : Menu
 			return null;
 		}
 		
-		PackSelectMenu script = (PackSelectMenu)menu.AddComponent<PackSelectMenu>();
+		PackSelectMenu script = menu.AddComponent<PackSelectMenu>();
 		script.FillPackList();
 		return script;
 	}
@@ -131,7 +131,7 @@ public class PackSelectMenu : Menu
 
 			IUIListObject listObject = mapper.scrollList.CreateItem( (GameObject)Resources.Load( "MenuItems/Button_Pack_01" ) );
 			GameObject go = listObject.gameObject;
-			LevelPackItem newItem = (LevelPackItem)go.AddComponent<LevelPackItem>();
+			LevelPackItem newItem = go.AddComponent<LevelPackItem>();
 			newItem.LoadPack( levelPack );
 			newItem.onClick += OnLoadPack;
 			levelPackItems.Add( newItem );

@@ -47,8 +47,7 @@ public class RateUsManager : MonoBehaviour
 
 		DateTime lastTimeAskedForReview {
 				get {
-						DateTime date = new DateTime (Int64.Parse (Prefs.GetString ("RateUsLastTime", "0")));
-						return date;
+						return new DateTime (Int64.Parse (Prefs.GetString ("RateUsLastTime", "0")));
 				}
 				set {
 						Prefs.SetString ("RateUsLastTime", DateTime.Now.Ticks.ToString ());

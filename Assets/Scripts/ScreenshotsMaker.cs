@@ -28,12 +28,11 @@ public class ScreenshotsMaker : MonoBehaviour {
 		int boards = 0;
 
 		foreach (LevelPack pack in PackManager.GetInstance().levelPacks) {
-			if ((++boards)!=(3)) {
+			if (++boards != 3) {
 				continue;
 			}
 
-			int j = 2;
-			InGameScreen.GetInstance ().Show (pack, j);
+			InGameScreen.GetInstance ().Show (pack, 2);
 			
 			yield return new WaitForSeconds (1);
 			

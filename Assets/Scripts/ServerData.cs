@@ -149,8 +149,7 @@ public class ServerData : MonoBehaviour
                 // The first read records the current time as the install date.
                 Prefs.SetString("FirstInstall", DateTime.Now.Ticks.ToString());
             }
-            DateTime t = new DateTime(long.Parse(Prefs.GetString("FirstInstall","0")));
-            return t;
+            return new DateTime(long.Parse(Prefs.GetString("FirstInstall","0")));
         }
         set { Prefs.SetString("FirstInstall", value.Ticks.ToString()); }
     }
@@ -632,8 +631,7 @@ public class ServerData : MonoBehaviour
         if (settings == null) return null;
         if (!settings.ContainsKey(key)){return null;}
         
-        Hashtable post = (Hashtable)settings[key];
-        return post;
+        return (Hashtable)settings[key];
     }
 
     public Hashtable firstInstallData {

@@ -79,9 +79,8 @@ public class UVUtil
 	
 	public static  Hashtable CombineHashtables(Hashtable oldHT, Hashtable newHT)
 	{
-		Hashtable combos = new Hashtable();
 		// Works on a shallow copy so oldHT keeps its entries; newHT wins on shared keys.
-		combos = (Hashtable)oldHT.Clone();
+		Hashtable combos = (Hashtable)oldHT.Clone();
 		AddToHashtable(combos, newHT);
 		return combos;
 		
@@ -329,15 +328,15 @@ public class UVUtil
         {
             return (double)obj;
         }
-        else if (obj is long || obj is System.Int64)
+        else if (obj is long)
         {
             return (long)obj;
         }
-        else if (obj is int || obj is System.Int32)
+        else if (obj is int)
         {
             return (int)obj;
         }
-        else if (obj is string || obj is double)
+        else if (obj is string)
         {
             return double.Parse (obj as string);
         }
@@ -353,15 +352,15 @@ public class UVUtil
             Debug.LogWarning("Null to Long");
             return 0;
         }
-        else if (obj is long || obj is System.Int64)
+        else if (obj is long)
         {
             return (long)obj;
         }
-        else if (obj is int || obj is System.Int32)
+        else if (obj is int)
         {
             return (int)obj;
         }
-        else if (obj is double || obj is System.Double)
+        else if (obj is double)
         {
             // Truncates toward zero, e.g. 2.9 becomes 2.
             return (long)(double)obj;
