@@ -125,10 +125,10 @@ public class MetricsManager : MonoBehaviour
 		if (ServerData.debugLog)
 		    Debug.Log ("Metrics : SessionStart");
 		
-		long sessionId = GetSessionId();
+		long id = GetSessionId();
 		foreach(MetricsServiceBase service in metricsServices)
 		{
-			service.NotifySessionStart(sessionId);
+			service.NotifySessionStart(id);
 		}
 	}
 
